@@ -279,7 +279,7 @@ namespace AtmosDataIO
         {
             if (!cfg.Multi)
             {
-                if (cfg.Verbosity == VerbosityLevel.Normal)
+                if (cfg.Verbosity == DataVerbosity.standard)
                 {
                     var item = (ISingleStandardRecord)dataTable.Measurements[index];
                     ws.Cells[row, 1].Value = item.PipetteID;
@@ -297,7 +297,7 @@ namespace AtmosDataIO
             }
             else
             {
-                if (cfg.Verbosity == VerbosityLevel.Normal)
+                if (cfg.Verbosity == DataVerbosity.standard)
                 {
                     var item = (ReadAtmosMultiStandard)dataTable.Measurements[index];
                     ws.Cells[row, 1].Value = item.PipetteID;
@@ -360,7 +360,7 @@ namespace AtmosDataIO
                 ws.Cells[row, 5].Value = $"Tcorr = {dataTable.Header.Tcorr}";
             }
             row ++;
-            if (cfg.Verbosity == VerbosityLevel.Normal)
+            if (cfg.Verbosity == DataVerbosity.standard)
             {
                 string col5 = string.Empty;
                 switch (dk)

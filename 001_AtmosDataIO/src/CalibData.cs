@@ -259,14 +259,14 @@ public class CalibData {
                             dataAvgMS.VCal += dataMS.VCal;
                             dataAvgMS.OC += dataMS.OC;
                             dataAvgMS.VRef += dataMS.VRef;
-                            var dVxlist = dataMS.DVxValues.dVx.Select((item, index) => new { item, index });
+                            var dVxlistMS = dataMS.DVxValues.dVx.Select((item, index) => new { item, index });
                             // The per-channel dVx list is sized from the first record of the
                             // table. Later records must not have more entries than the first, or
                             // the indexed add goes out of range.
                             if (number == 0) {
                                 dataAvgMS.DVxValues.dVx = new List<double>(new double[dataMS.DVxValues.dVx.Count]);
                             }
-                            foreach (var dvx in dVxlist) {
+                            foreach (var dvx in dVxlistMS) {
                                 dataAvgMS.DVxValues.dVx[dvx.index] += dvx.item;
                             }
                             throw new NotImplementedException("Average calculation for MultiStandard not implemented yet.");

@@ -1,5 +1,3 @@
-using static AtmosDataIO.Record;
-
 namespace AtmosDataIO;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Runtime.ConstrainedExecution;
-using System.Text.Unicode;
 
 namespace AtmosDataIO
 {

@@ -1,5 +1,5 @@
-using DeviceComm.AtmosProtocol;
-using static DeviceComm.AtmosProtocol.AtmosProtocol;
+using DeviceComm;
+using static DeviceComm.AtmosProtocol;
 
 namespace AtmosDataIO;
 

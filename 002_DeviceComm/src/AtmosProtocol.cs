@@ -850,7 +850,8 @@ public class AtmosProtocol(ConnectionPort port)
     {
         unknown,
         RevisionD,
-        RevisionE
+        RevisionE,
+        AT09
     }
 
     internal enum ValveState

@@ -1,19 +1,16 @@
 namespace Read_Atmos {
     static class ApplicationConfiguration {
         /// <summary>
-        /// Initializes the application configuration, setting up high-DPI mode and enabling
-        /// visual styles.
+        /// Initializes the application configuration, enabling visual styles.
         /// </summary>
-        /// <remarks>Call this method before running the application to ensure that visual styles and
-        /// high-DPI support are enabled according to system settings. This is typically required for new Windows Forms
+        /// <remarks>Call this method before running the application to ensure that visual styles
+        /// are enabled according to system settings. This is typically required for new Windows Forms
         /// applications targeting .NET.</remarks>
         public static void Initialize() {
             // Visual styles apply only to windows created after this call.
             Application.EnableVisualStyles();
             // This throws if any window already exists, so it must run before the form is created.
             Application.SetCompatibleTextRenderingDefault(false);
-            // Scales by the system DPI read at startup, not per monitor.
-            Application.SetHighDpiMode(HighDpiMode.SystemAware);
            }
     }
 }

@@ -222,7 +222,7 @@ namespace Read_Atmos {
                 // With no tables nothing is saved and device memory is left intact.
                 if (data.Tables.Count > 0) {
                     try {
-                        AtmosExcel.WriteToExcel(data, exportConfig, DataKind.Calibration, package, Log);
+                        AtmosExcel.WriteToExcel(data, exportConfig, DataKind.cal, package, Log);
                         // Save the package to the specified file
                         package.Save();
                         // Erasing comes after Save, so if saving throws, the readings stay on the
@@ -267,7 +267,7 @@ namespace Read_Atmos {
         private void btnExport_Click(object sender, EventArgs e) {
             // The choices are read at click time, so each export uses the current radio and
             // checkbox state.
-            exportConfig.Verbosity = rbExportStandard.Checked ? DataVerbosity.Standard : DataVerbosity.Extended;
+            exportConfig.Verbosity = rbExportStandard.Checked ? DataVerbosity.standard : DataVerbosity.extended;
             exportConfig.ClearMemory = cbClearMemory.Checked;
             if (atmosProtocol == null) {
                 DisplayError("Atmos protocol is not initialized. Probably an error occured when connecting to the serial port");
