@@ -14,11 +14,10 @@ shift 2
 port=/dev/ttyACM$n
 entry=$registry/ttyACM$n
 
-if [ -f "$entry.pid" ]; then
-    kill "$(cat "$entry.pid")" 2>/dev/null || true
+if pkill -f "^socat PTY,link=$port,"; then
     while [ -e "$port" ]; do sleep 0.1; done
 fi
-rm -f "$entry.port" "$entry.pid" "$entry.received" "$port"
+rm -f "$entry.port" "$entry.received" "$port"
 [ "$kind" = unplug ] && exit 0
 
 device=$(ls "$root"/stubs/AtmosDevice/bin/*/net48/AtmosDevice.exe | head -n 1)
@@ -31,9 +30,9 @@ mkdir -p "$registry"
 touch "$entry.received"
 setsid socat PTY,link="$port",raw,echo=0 \
     SYSTEM:"exec mono $(printf '%q ' "$device" "${args[@]}" --record "$entry.received")" </dev/null >/dev/null 2>&1 &
-echo $! > "$entry.pid"
+socat=$!
 while [ ! -e "$port" ]; do
-    kill -0 "$(cat "$entry.pid")" 2>/dev/null || { echo "plug.sh: the device did not start" >&2; exit 1; }
+    kill -0 "$socat" 2>/dev/null || { echo "plug.sh: the device did not start" >&2; exit 1; }
     sleep 0.1
 done
 printf 'Caption=USB Serial Device (ttyACM%s)\nDeviceID=%s\nPNPDeviceID=%s\\%s%s\nDescription=%s\n' \

@@ -247,6 +247,7 @@ public class AtmosProtocol(ConnectionPort port)
     public void StartReadLogFile()
     {
         port.Write("k");
+        evtWaiting?.Invoke(this, EventArgs.Empty);
     }
 
     public void SetValveOpen()

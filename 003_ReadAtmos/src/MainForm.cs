@@ -288,10 +288,13 @@ namespace Read_Atmos {
                 return;
             }
             // UseShellExecute must be true to open a document with its associated program; without
-            // it, Process.Start tries to run the file itself.
+            // it, Process.Start tries to run the file itself. Mono's shell execute fails before it
+            // reaches xdg-open, so on Linux the file is handed to xdg-open directly.
             try {
                 // Open the excel file with the default program
-                Process.Start(new ProcessStartInfo {
+                Process.Start(Environment.OSVersion.Platform == PlatformID.Unix
+                    ? new ProcessStartInfo("xdg-open", $"\"{exportFilePath}\"")
+                    : new ProcessStartInfo {
                     FileName = exportFilePath,
                     UseShellExecute = true
                 });

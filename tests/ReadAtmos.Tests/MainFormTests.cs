@@ -12,6 +12,38 @@ public class MainFormTests
 
     static ToolStripItem Status(Form form) => Find<StatusStrip>(form, "statusStrip").Items[0];
 
+    static IEnumerable<Control> Descendants(Control parent) =>
+        parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+    /// <summary>
+    /// Answers the dialogs that the form opens, from a timer that ticks inside their modal loop:
+    /// the file dialog gets the file name and Save, or Cancel when it is null; a message box is
+    /// closed and its title kept in messageTitles.
+    /// </summary>
+    static System.Windows.Forms.Timer AnswerDialogs(string? fileName, List<string> messageTitles)
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+        timer.Tick += (_, _) =>
+        {
+            foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f is not MainForm && f.Visible).ToList())
+            {
+                if (dialog.Text != "Export to Excel File")
+                {
+                    messageTitles.Add(dialog.Text);
+                    dialog.Close();
+                    continue;
+                }
+                if (fileName != null)
+                {
+                    Descendants(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
+                }
+                Descendants(dialog).OfType<Button>().First(b => b.Text == (fileName == null ? "Cancel" : "Save")).PerformClick();
+            }
+        };
+        timer.Start();
+        return timer;
+    }
+
     static MainForm Open()
     {
         var form = new MainForm();
@@ -95,4 +127,90 @@ public class MainFormTests
             Devices.Unplug(1);
         }
     }
+
+    [Fact]
+    public void ExportWritesTheLogToAWorkbookAndClearsTheMemoryWhenAsked()
+    {
+        Devices.Plug("atmos", 0, "--serial", "E1-0012-UP", "--log", Devices.Sample("atmos-1chan.log"));
+        using var form = Open();
+        Find<Button>(form, "btnConnect").PerformClick();
+        Find<CheckBox>(form, "cbClearMemory").Checked = true;
+        var file = Path.Combine(Path.GetTempPath(), $"export-{Guid.NewGuid():N}.xlsx");
+        var again = Path.ChangeExtension(file, ".again.xlsx");
+        var messages = new List<string>();
+
+        using (AnswerDialogs(null, messages))
+        {
+            Find<Button>(form, "btnExport").PerformClick();
+        }
+        Assert.DoesNotContain("k", Devices.Received(0));
+        using (AnswerDialogs(file, messages))
+        {
+            Find<Button>(form, "btnExport").PerformClick();
+        }
+
+        Assert.Matches(@"^End of Atmos data reached\. Read \d+ bytes$", Status(form).Text);
+        Assert.Equal(Color.Green, Status(form).ForeColor);
+        Assert.Equal(file, Find<TextBox>(form, "tbExportedFile").Text);
+        Assert.True(Find<Button>(form, "btnOpenFile").Enabled);
+        using (var package = new OfficeOpenXml.ExcelPackage(file))
+        {
+            Assert.Equal(["100.0  ID  P-1001", "50.0  ID  P-1001"], package.Workbook.Worksheets.Select(ws => ws.Name));
+        }
+        Assert.Equal(["k", "w"], Devices.Received(0).SkipWhile(c => c != "k"));
+
+        // The memory is empty now: nothing is written and nothing erased.
+        using (AnswerDialogs(again, messages))
+        {
+            Find<Button>(form, "btnExport").PerformClick();
+        }
+        Assert.Equal(["Export"], messages);
+        Assert.False(File.Exists(again));
+        Assert.Equal(["k", "w", "k"], Devices.Received(0).SkipWhile(c => c != "k"));
+        File.Delete(file);
+    }
+
+    [Fact]
+    public void OpenHandsTheWorkbookToTheDesktopsProgramForXlsx()
+    {
+        // A desktop whose program for .xlsx notes each file that it is given.
+        var desktop = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"desktop-{Guid.NewGuid():N}")).FullName;
+        var opened = Path.Combine(desktop, "opened");
+        File.WriteAllText(Path.Combine(desktop, "note"), $"#!/bin/sh\necho \"$1\" >> {opened}\n");
+        Devices.Plug("atmos", 0, "--log", Devices.Sample("atmos-8chan.log"), "--channels", "8");
+        var chmod = System.Diagnostics.Process.Start("chmod", $"+x {desktop}/note")!;
+        chmod.WaitForExit();
+        Directory.CreateDirectory(Path.Combine(desktop, "applications"));
+        File.WriteAllText(Path.Combine(desktop, "applications", "note.desktop"),
+            $"[Desktop Entry]\nType=Application\nName=Note\nExec={desktop}/note %f\nMimeType={XlsxType};\n");
+        File.WriteAllText(Path.Combine(desktop, "mimeapps.list"), $"[Default Applications]\n{XlsxType}=note.desktop\n");
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", desktop);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", desktop);
+        using var form = Open();
+        Find<Button>(form, "btnConnect").PerformClick();
+        Find<RadioButton>(form, "rbExportExtended").Checked = true;
+        var file = Path.Combine(desktop, "export.xlsx");
+        using (AnswerDialogs(file, []))
+        {
+            Find<Button>(form, "btnExport").PerformClick();
+        }
+
+        var messages = new List<string>();
+        using (AnswerDialogs(null, messages))
+        {
+            Find<Button>(form, "btnOpenFile").PerformClick();
+        }
+
+        for (int wait = 0; wait < 100 && !File.Exists(opened); wait++)
+        {
+            Thread.Sleep(100);
+        }
+        Assert.Empty(messages);
+        Assert.Equal([file], File.ReadAllLines(opened));
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+        Directory.Delete(desktop, true);
+    }
+
+    const string XlsxType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
 }
