@@ -138,6 +138,7 @@ public class CalibData {
                 Thread.Sleep(10);
             }
             catch (FormatException) {
+                line = nextLine;
                 continue;
             }
         }
@@ -241,7 +242,7 @@ public class CalibData {
                         dataAvgSE.Measurement.Vo += dataSE.Measurement.Vo;
                         dataAvgSE.Measurement.Vint += dataSE.Measurement.Vint;
                         dataAvgSE.Measurement.Po += dataSE.Measurement.Po;
-                        dataAvgSE.Measurement.Poo = dataAvgSE.Measurement.Poo + dataSE.Measurement.Poo;
+                        dataAvgSE.Measurement.Poo = (dataAvgSE.Measurement.Poo ?? 0) + dataSE.Measurement.Poo;
                         dataAvgSE.Measurement.PRef_o += dataSE.Measurement.PRef_o;
                         dataAvgSE.Measurement.PRef_c += dataSE.Measurement.PRef_c;
                         dataAvgSE.Measurement.P1 += dataSE.Measurement.P1;
@@ -282,7 +283,7 @@ public class CalibData {
                         dataAvgME.Measurement.Vo += dataME.Measurement.Vo;
                         dataAvgME.Measurement.Vint += dataME.Measurement.Vint;
                         dataAvgME.Measurement.Po += dataME.Measurement.Po;
-                        dataAvgME.Measurement.Poo = dataAvgME.Measurement.Poo + dataME.Measurement.Poo;
+                        dataAvgME.Measurement.Poo = (dataAvgME.Measurement.Poo ?? 0) + dataME.Measurement.Poo;
                         dataAvgME.Measurement.PRef_o += dataME.Measurement.PRef_o;
                         dataAvgME.Measurement.PRef_c += dataME.Measurement.PRef_c;
                         dataAvgME.Measurement.P1 += dataME.Measurement.P1;

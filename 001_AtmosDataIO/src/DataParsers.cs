@@ -248,9 +248,12 @@ public static class DataParsers
 
         var measurement = ParseMeasurement(values);
 
-        // The start column is fixed at 18 here, unlike the other multi parsers, which move it to
-        // 19 when the extra column is present.
+        // Per-channel values start at column 18, or at 19 when the extra column is present.
         int nextValue = 18;
+        if (values.Length == 44)
+        {
+            nextValue++;
+        }
         Parsedxdp(nextValue, cfg.NumberOfChannels, values, out var dVxValues, out var pxValues);
 
         var data = new AtmosCalMultiExtended(measurement, dVxValues, pxValues);
