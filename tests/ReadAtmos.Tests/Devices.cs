@@ -18,8 +18,6 @@ public class Devices
 
     public static string Sample(string name) => Path.Combine(Root, "stubs", "samples", name);
 
-    public static string Data(string name) => Path.Combine(Root, "tests", "data", name);
-
     /// <summary>
     /// Plugs a fresh Atmos (or pipette) in at /dev/ttyACM{n}; options as AtmosDevice.exe takes them.
     /// </summary>
