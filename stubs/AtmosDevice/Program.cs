@@ -30,21 +30,10 @@ static class Program
         }
         var reader = new Thread(ReadInput) { IsBackground = true };
         reader.Start();
-        if (options.ContainsKey("pipette"))
+        Action<string> receive = options.ContainsKey("pipette") ? new Pipette().Receive : new Atmos().Receive;
+        while (NextChunk() is { } chunk)
         {
-            var pipette = new Pipette();
-            while (NextChunk() is { } chunk)
-            {
-                pipette.Receive(chunk);
-            }
-        }
-        else
-        {
-            var atmos = new Atmos();
-            while (NextChunk() is { } chunk)
-            {
-                atmos.Receive(chunk);
-            }
+            receive(chunk);
         }
         return 0;
     }
