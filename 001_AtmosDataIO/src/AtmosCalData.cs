@@ -41,7 +41,7 @@ namespace AtmosDataIO
                 {
                     foreach (IAtmosMeasurementRecord measurement in tableAtmosCal.Measurements)
                     {
-                        if (measurement != null && measurement.PipetteID.Contains(pipetteID))
+                        if (measurement != null && measurement.PipetteID == pipetteID)
                         {
                             return true;
                         }

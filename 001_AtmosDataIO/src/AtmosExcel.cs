@@ -395,7 +395,7 @@ namespace AtmosDataIO
             ws.Cells[row, 1].Value = "Pipette-ID";
             ws.Cells[row, 2].Value = "VCal";
             ws.Cells[row, 3].Value = "oC";
-            ws.Cells[row, 4].Value = "dV";
+            ws.Cells[row, 4].Value = cfg.Multi ? "VRef" : "dV";
 
             if (!cfg.Multi)
             {

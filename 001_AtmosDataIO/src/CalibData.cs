@@ -49,11 +49,14 @@ public class CalibData {
             string date = prelims.Header.Date;
             DataKind dataKind = DataKind.readAtmos;
             ParseState parseResult = ProcessLineUsingDataStructures(line, nextLine, prevParseResult, cfg, prelims, readAtmosTable, dataKind, logger);
+            // A serial line that closes a table holds the serial number of the next one.
+            string nextSerialNumber = line.Contains("Atmos") ? prelims.SerialNumber : "";
             line = nextLine;
             prevParseResult = parseResult;
             // The table is closed when the state reports a new measurement, before the lines of
             // the next table are collected. The next table then gets a fresh Preliminaries, so the
-            // header, serial number and file size do not carry over.
+            // header and file size do not carry over, nor the serial number unless it came from the
+            // serial line that closed the table.
             if (parseResult == ParseState.NewMeasurement)
                 newTable = true;
             if (newTable) {
@@ -68,7 +71,7 @@ public class CalibData {
                     numberOfTables++;
                 }
                 readAtmosTable = IAtmosTable.CreateReadAtmosTable(cfg.Multi, cfg.Verbosity);
-                prelims = new Preliminaries();
+                prelims = new Preliminaries { SerialNumber = nextSerialNumber };
                 newTable = false;
             }
             // Each line read is acknowledged with a handshake. The 10 ms pause paces the device
@@ -99,7 +102,7 @@ public class CalibData {
     /// </summary>
     public static AtmosCalData ReadAtmosCalData(DeviceComm.AtmosProtocol ap, UserConfig cfg, Action<string>? logger) {
         int totalBytesRead = 0;
-        int numberOfTables = 1;
+        int numberOfTables = 0;
         
         Preliminaries prelims = new();
         IAtmosCalTable calibMeasurement = IAtmosTable.CreateAtmosCalTable(cfg.Multi, cfg.Verbosity);
@@ -121,6 +124,7 @@ public class CalibData {
             DataKind dataKind = DataKind.cal;
             try {
                 ParseState parseResult = ProcessLineUsingDataStructures(line, nextLine, prevParseResult, cfg, prelims, calibMeasurement, dataKind, logger);
+                string nextSerialNumber = line.Contains("Atmos") ? prelims.SerialNumber : "";
                 line = nextLine;
                 prevParseResult = parseResult;
                 if (parseResult == ParseState.NewMeasurement)
@@ -128,10 +132,10 @@ public class CalibData {
                 if (newTable) {
                     if (calibMeasurement.Measurements.Count > 0) {
                         dataTable.Tables.Add(calibMeasurement);
+                        numberOfTables++;
                     }
                     calibMeasurement = IAtmosTable.CreateAtmosCalTable(cfg.Multi, cfg.Verbosity);
-                    prelims = new Preliminaries();
-                    numberOfTables++;
+                    prelims = new Preliminaries { SerialNumber = nextSerialNumber };
                     newTable = false;
                 }
                 ap.SendHandshake();
@@ -139,6 +143,7 @@ public class CalibData {
             }
             catch (FormatException) {
                 line = nextLine;
+                ap.SendHandshake();
                 continue;
             }
         }
@@ -149,6 +154,7 @@ public class CalibData {
             ap.ClearMemory();
         if (calibMeasurement.Measurements.Count > 0) {
             dataTable.Tables.Add(calibMeasurement);
+            numberOfTables++;
         }
         logger?.Invoke("Finished reading data from Atmos device.");
         logger?.Invoke($"Number of measurement tables read: {numberOfTables}");

@@ -72,9 +72,7 @@ public static class DataParsers
     public static AtmosCalSingleStandard ParseAtmosCalSingleStandard(string dataLine, UserConfig cfg)
     {
         var values = dataLine.Split('\t');
-        // Only six columns are checked, yet index 15 is read below, so a shorter line throws
-        // IndexOutOfRangeException rather than FormatException.
-        if (values.Length < 6)
+        if (values.Length < 16)
         {
             throw new FormatException($"Data line does not contain enough values ({values.Length}).");
         }
@@ -92,8 +90,8 @@ public static class DataParsers
         var vCal = double.Parse(values[2], CultureInfo.InvariantCulture);
         var temp = double.Parse(values[3], CultureInfo.InvariantCulture);
         var pipSize = double.Parse(values[4], CultureInfo.InvariantCulture);
-        // The result is always taken from column 15, whatever the line length.
-        var dv = double.Parse(values[15], CultureInfo.InvariantCulture);
+        // The result is in column 15, or in 16 for an 18-column line, whose extra column moves it.
+        var dv = double.Parse(values[values.Length == 18 ? 16 : 15], CultureInfo.InvariantCulture);
 
         var data = new AtmosCalSingleStandard(serial, vCal, temp, pipSize, dv);
      
@@ -266,7 +264,7 @@ public static class DataParsers
     {
 
         var values = dataLine.Split('\t');
-        if (values.Length < 6)
+        if (values.Length < 16)
         {
             throw new FormatException($"Data line does not contain enough values ({values.Length}).");
         }
@@ -362,14 +360,13 @@ public static class DataParsers
         Parsedxdp(nextValue, cfg.NumberOfChannels, values, out var dVxValues, out var pxValues);
 
         var data = new ReadAtmosMultiStandard(measurement.PipetteID, measurement.Pipette, measurement.VCal, measurement.oC, dVxValues);
+        data.VRef = measurement.VRef;
         return data;
     }
     internal static ReadAtmosMultiExtended ParseReadAtmosMultiExtended(string dataLine, UserConfig cfg)
     {
         var values = dataLine.Split('\t');
-        // Only six columns are checked here, so short lines fail inside ParseMeasurement or
-        // Parsedxdp with an indexing or parse error.
-        if (values.Length < 6)
+        if (values.Length < 43)
         {
             throw new FormatException($"Data line does not contain enough values ({values.Length}).");
         }

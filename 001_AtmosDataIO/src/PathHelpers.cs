@@ -22,18 +22,13 @@ public static class PathHelpers
             throw new ArgumentException("Path cannot be null or empty.", nameof(filePath));
 
         // 1. Check if it's a UNC path
-        if (!filePath.StartsWith(@"\\") || filePath.StartsWith(@"//"))
+        if (filePath.StartsWith(@"\\") || filePath.StartsWith(@"//"))
         {
-            // Through this check, a path that does not start with two backslashes returns false
-            // unless the whole string is a valid URI scheme name, so drive paths such as Z:\
-            // usually return false before the mapped-drive test.
-            if (!Uri.CheckSchemeName(filePath))
-                return false;
+            // The Uri constructor throws UriFormatException for strings it cannot parse.
+            Uri uri = new Uri(filePath);
+            if (uri.IsUnc)
+                return true;
         }
-        // The Uri constructor throws UriFormatException for strings it cannot parse.
-        Uri uri = new Uri(filePath);
-        if (uri.IsUnc)
-            return true;
 
         // 2. Check if the drive is mapped to a network location (like Z:\)
         string? rootPath = Path.GetPathRoot(filePath);

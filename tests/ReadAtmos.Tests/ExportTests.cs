@@ -57,7 +57,7 @@ public class ExportTests
         Assert.Equal(2, sheets.Count);
         Assert.Equal(["Date = 14.12.2026", "Time = 10:15:00", null, "T = 21.5", "Tcorr = 0.3"], Row(ws, 1, 5));
         var header = verbosity == DataVerbosity.standard
-            ? (multi ? ["Pipette-ID", "VCal", "oC", "dV", "dV1"] : new object[] { "Pipette-ID", "VCal", "oC", "dV", "Leak %" })
+            ? (multi ? ["Pipette-ID", "VCal", "oC", "VRef", "dV1"] : new object[] { "Pipette-ID", "VCal", "oC", "dV", "Leak %" })
             : ["PipetteID", "Pipette", "Vcal", "oC", "VRef"];
         Assert.Equal(header, Row(ws, 2, 5));
         // The second record is followed by "Skip" in the single log, the third in the 8-channel one.
@@ -66,6 +66,10 @@ public class ExportTests
         {
             Assert.Equal(kept[r][0], ws.Cells[3 + r, 1].Value);
             Assert.Equal(double.Parse(kept[r][2]), ws.Cells[3 + r, verbosity == DataVerbosity.standard ? 2 : 3].Value);
+            if (multi)
+            {
+                Assert.Equal(double.Parse(kept[r][4]), ws.Cells[3 + r, verbosity == DataVerbosity.standard ? 4 : 5].Value);
+            }
         }
         Assert.Null(ws.Cells[3 + kept.Count, 1].Value);
         File.Delete(file);
@@ -101,7 +105,7 @@ public class ExportTests
             "Customer Log", "File Size = 900", "Atmos = E1-0012-UP",
             "Date = 14.12.2026\tTime = 09:00:00\tT = 21.0 oC", columns,
             DataLine("P-1", 17, 21.1), DataLine("P-1", 17, 21.2), "Skip", DataLine("P-1", 17, 21.3),
-            "Atmos = E1-0012-UP",
+            "Atmos = E1-0013-UP",
             "Date = 14.12.2026\tTime = 09:30:00\tT = 21.5 oC\tTcorr = 0.2", columns.Replace("Vint", "Vint\tPoo"),
             DataLine("P-2", 18, 22.1), "",
             "Date = 14.12.2026\tTime = 10:00:00", columns,
@@ -111,6 +115,8 @@ public class ExportTests
 
         Assert.Equal([[21.1, 21.3], [22.1], [23.1]], tables.Select(t => t.Measurements.Select(m => ((ISingleExtendedRecord)m).Measurement.oC)));
         Assert.Equal([("09:00:00", 1, null), ("09:30:00", 2, (double?)1004)], tables.Take(2).Select(t => (t.Header.Time, t.DataHeader.Version, ((ISingleExtendedRecord)t.Measurements[0]).Measurement.Poo)));
+        // A serial line that ends a table gives its serial number to the next table only.
+        Assert.Equal(["E1-0012-UP", "E1-0013-UP", ""], tables.Select(t => t.Measurements[0].AdditionalData!.SerialNumber));
         // A header with a missing part is not taken; its table keeps the empty one.
         Assert.Equal(("", ""), (tables[2].Header.Date, tables[2].Header.Time));
     }

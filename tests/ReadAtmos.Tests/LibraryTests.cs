@@ -142,6 +142,29 @@ public class LibraryTests
     }
 
     [Fact]
+    public void OnlyTheWholeReferencePipetteIdMakesTheCalibrationAverage()
+    {
+        var data = new AtmosCalData();
+        var table = IAtmosTable.CreateAtmosCalTable(true, DataVerbosity.extended);
+        table.Measurements.Add(DataParsers.ParseAtmosCalMultiExtended(CalibrationLine("43610", 98, 1.25), MultiExtended));
+        data.Tables.Add(table);
+
+        CalibData.CalculateAverages(data, MultiExtended, null);
+
+        Assert.NotNull(table.Average);
+        Assert.Null(data.CalibAverage);
+    }
+
+    [Fact]
+    public void AStandardCalibrationLineTakesDVFromTheColumnOfItsLayout()
+    {
+        var line = "P-1001\t100\t100.0\t21.5\t1000.0\t10.60\t0.96\t1013.07\t1000.37\t1000.06\t1050.01\t1048.07\t1019.87\t1019.14\t1001.09\t99.31\t0.37";
+
+        Assert.Equal(99.31, DataParsers.ParseAtmosCalSingleStandard(line, new UserConfig()).DV);
+        Assert.Equal(99.31, DataParsers.ParseAtmosCalSingleStandard(line.Replace("\t0.96\t", "\t0.96\t1.01\t"), new UserConfig()).DV);
+    }
+
+    [Fact]
     public void TheSerialNumberWorkbookGetsANewOrAnUpdatedRow()
     {
         var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"serials-{Guid.NewGuid():N}")).FullName;
