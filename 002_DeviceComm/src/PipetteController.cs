@@ -250,8 +250,8 @@ namespace DeviceComm
 
             try
             {
-                // Write the command to the port
-                port.Write(command + fwEol);
+                // Write the command to the port; a failed write ends here with its own error
+                port.Write(command + fwEol).ThrowIfFail();
 
                 // Simple read loop until we find "END"
                 var response = "";

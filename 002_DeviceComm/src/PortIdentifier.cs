@@ -14,15 +14,14 @@ namespace DeviceComm
 				return false;
 			}
 
-			// ProductId is ignored: ports with the same VendorId are equal.
-			return VendorId == other.VendorId;
+			return VendorId == other.VendorId && ProductId == other.ProductId;
 		}
 
 		public override bool Equals(object? obj) => Equals(obj as PortIdentifier);
 
 		/// <summary>
-		/// Hashes only VendorId to agree with Equals; don't change VendorId while the instance is a
-		/// hash key.
+		/// Hashes only VendorId, which equal instances share; don't change VendorId while the
+		/// instance is a hash key.
 		/// </summary>
 		public override int GetHashCode() => VendorId.GetHashCode();
 

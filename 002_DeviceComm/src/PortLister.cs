@@ -77,12 +77,15 @@ namespace DeviceComm
         [SupportedOSPlatform("windows")]
         static public string GetPortName(PortIdentifier portID)
         {
-            foreach (var queryObj in new ManagementObjectSearcher(new SelectQuery("Win32_SerialPort")).Get())
+            using var searcher = new ManagementObjectSearcher(new SelectQuery("Win32_SerialPort"));
+            using var results = searcher.Get();
+            foreach (var queryObj in results)
             {
                 var caption = queryObj.GetPropertyValue("Caption")?.ToString() ?? string.Empty;
                 var deviceId = queryObj.GetPropertyValue("DeviceID")?.ToString() ?? string.Empty;
                 var pnpDeviceId = queryObj.GetPropertyValue("PNPDeviceID")?.ToString() ?? string.Empty;
                 var desc = queryObj.GetPropertyValue("Description")?.ToString() ?? string.Empty;
+                queryObj.Dispose();
                 var portId = new PortInfo(pnpDeviceId, caption, deviceId, desc);
 
                 // This comparison relies on PortIdentifier comparing by value; the first matching
@@ -99,8 +102,8 @@ namespace DeviceComm
         [SupportedOSPlatform("windows")]
         static public List<PortInfo> GetAllPorts()
         {
-            var q = new ManagementObjectSearcher(new SelectQuery("Win32_SerialPort"));
-            var portIDs = q.Get();
+            using var q = new ManagementObjectSearcher(new SelectQuery("Win32_SerialPort"));
+            using var portIDs = q.Get();
             var list    = new List<PortInfo>();
             foreach (ManagementObject portID in portIDs)
             {
@@ -108,6 +111,7 @@ namespace DeviceComm
                 var caption     = portID.GetPropertyValue("Caption")?.ToString() ?? string.Empty;
                 var deviceId    = portID.GetPropertyValue("DeviceID")?.ToString() ?? string.Empty;
                 var desc        = portID.GetPropertyValue("Description")?.ToString() ?? string.Empty;
+                portID.Dispose();
                 var p           = new PortInfo(pnpDeviceId, caption, deviceId, desc);
                 list.Add(p);
             }

@@ -29,6 +29,8 @@ public class PortListerTests
     public void TheAtmosIsFoundOnlyByItsUsbIds()
     {
         var foreign = Path.Combine(ManagementObjectSearcher.RegistryFolder, "ttyS9.port");
+        // Another product of the Atmos's vendor, listed before it.
+        var sibling = Path.Combine(ManagementObjectSearcher.RegistryFolder, "ttyA.port");
         Devices.Unplug(0);
         Devices.Plug("pipette", 1);
         File.WriteAllText(foreign, "Caption=COM9\nDeviceID=/dev/ttyS9\nPNPDeviceID=FTDIBUS\\VID_303A+PID_1001+A1\\0000\nDescription=\n");
@@ -40,10 +42,12 @@ public class PortListerTests
             Assert.True(AtmosComm.Connect().IsFail);
 
             Devices.Plug("atmos", 0);
+            File.WriteAllText(sibling, "Caption=COM2\nDeviceID=/dev/ttyA\nPNPDeviceID=USB\\VID_303A&PID_1002\\1\nDescription=\n");
             Assert.Equal("/dev/ttyACM0", AtmosComm.GetPortName());
         }
         finally
         {
+            File.Delete(sibling);
             File.Delete(foreign);
             Devices.Unplug(1);
         }
