@@ -83,7 +83,14 @@ namespace Read_Atmos {
                             DisplayError(ex.Message ?? "");
                     });
                 }
-                catch (Exception ) { }
+                catch (Exception ex) {
+                    // A connect that fails part-way is shown, and leaves the button ready for
+                    // another try.
+                    atmosProtocol = null;
+                    isAtmosConnected = false;
+                    btnConnect.Image = ByteArrayToImage(Resources.red_circle_16x16);
+                    DisplayError(ex.Message);
+                }
                 finally {
                     // Reset the cursor to the default cursor
                     Cursor.Current = Cursors.Default;
@@ -166,7 +173,7 @@ namespace Read_Atmos {
         }
 
         Option<string> GetExecelFileName() {
-            var dlg = new SaveFileDialog();
+            using var dlg = new SaveFileDialog();
             dlg.Filter = "Excel Files|*.xlsx|All files (*.*)|*.*";
             dlg.Title = "Export to Excel File";
             dlg.RestoreDirectory = true;
@@ -277,9 +284,9 @@ namespace Read_Atmos {
         }
 
         private Image? ByteArrayToImage(byte[] byteArray) {
-            using (var ms = new MemoryStream(byteArray)) {
-                return Image.FromStream(ms);
-            }
+            // GDI+ reads from the stream for as long as the image lives, so it is left open.
+            var ms = new MemoryStream(byteArray);
+            return Image.FromStream(ms);
         }
 
         private void btnOpenFile_Click(object sender, EventArgs e) {

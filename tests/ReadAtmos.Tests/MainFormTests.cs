@@ -93,6 +93,27 @@ public class MainFormTests
     }
 
     [Fact]
+    public void AnAtmosUnpluggedWhileConnectingShowsTheErrorAndConnectCanBePressedAgain()
+    {
+        Devices.Plug("atmos", 0);
+        using var form = Open();
+        // Unplugged after the port has opened, while its info is read and its clock set.
+        var unplug = new Thread(() => { Thread.Sleep(3800); Devices.Unplug(0); });
+        unplug.Start();
+
+        Find<Button>(form, "btnConnect").PerformClick();
+        unplug.Join();
+
+        Assert.Equal("Input/output error", Status(form).Text);
+        Assert.Equal(Color.Red, Status(form).ForeColor);
+        var circle = (Bitmap)Find<Button>(form, "btnConnect").Image;
+        Assert.True(circle.GetPixel(8, 8).R > circle.GetPixel(8, 8).G);
+        Devices.Plug("atmos", 0);
+        Find<Button>(form, "btnConnect").PerformClick();
+        Assert.Equal("Connected to port /dev/ttyACM0", Status(form).Text);
+    }
+
+    [Fact]
     public void WithoutAnAtmosConnectFailsAndTheLogListsThePorts()
     {
         Devices.Unplug(0);
