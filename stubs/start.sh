@@ -15,4 +15,4 @@ bash stubs/plug.sh atmos 0 --version 2.3 --vref 1000.0 "${device[@]}"
 trap 'bash stubs/plug.sh unplug 0' EXIT
 display=()
 [ -n "${DISPLAY:-}" ] || display=(xvfb-run -a)
-LD_PRELOAD=$PWD/stubs/ptyfix.so "${display[@]}" mono 003_ReadAtmos/bin/Debug/net48/ReadAtmos.exe
+LD_PRELOAD=$PWD/stubs/ptyfix.so "${display[@]}" mono ReadAtmos/bin/Debug/net48/ReadAtmos.exe
