@@ -115,7 +115,7 @@ namespace AtmosDataIO
                     // This builds the serial, for example RefChar "E", multi, number 9 giving
                     // "E8-0009-UP". The :0000 format pads to four digits but does not truncate
                     // larger values.
-                    serialNumberCell.Value = $"{cfg.RefChar}{(cfg.Multi ? 8 : 1)}-{SerialNumberToEdit:0000}-UP";
+                    serialNumberCell.Value = $"{cfg.RefChar}{cfg.NumberOfChannels}-{SerialNumberToEdit:0000}-UP";
                 }
 
                 int offset = 0;
@@ -259,7 +259,6 @@ namespace AtmosDataIO
                 // first used row, which equals the last row only when the used range starts at row
                 // 1.
                 int nRow = ws.Dimension.Rows;
-                int nCol = ws.Dimension.Columns;
                 nRow++; // Start writing data from the next row after the headers 
 
                 foreach (var measurement in item.item.Measurements.Select((item, index) => new { item, index }))
@@ -267,8 +266,7 @@ namespace AtmosDataIO
                     // Null measurements are skipped without leaving a blank row.
                     if (item.item.Measurements[measurement.index] != null)
                     {
-                        int headerVers = item.item.DataHeader.Version; // Assuming all measurements have the same header version
-                        FillDataRow(item.item, cfg, dk, headerVers, ws, nRow, measurement.index);
+                        FillDataRow(item.item, cfg, dk, headerVersion, ws, nRow, measurement.index);
                         nRow++;
                     }
                 }
@@ -438,10 +436,9 @@ namespace AtmosDataIO
 
         private static (double, string) GetInfoForWorksheetName(IAtmosTable dataTable, int measurementIndex)
         {
-            string s = "";
-            double f = dataTable.Measurements[measurementIndex].VCal;
-            s = dataTable.Measurements[measurementIndex].PipetteID;
-            return (f, s);
+            double vCal = dataTable.Measurements[measurementIndex].VCal;
+            string pipetteID = dataTable.Measurements[measurementIndex].PipetteID;
+            return (vCal, pipetteID);
         }
 
         public static string BackupExcelFile(string excelFileDir, Action<string>? logger)

@@ -46,7 +46,6 @@ public class CalibData {
             // "End Data" is tested on the current line, not the lookahead, so the line carrying
             // the marker is never parsed.
             if (line.Contains("End Data")) break;
-            string date = prelims.Header.Date;
             DataKind dataKind = DataKind.readAtmos;
             ParseState parseResult = ProcessLineUsingDataStructures(line, nextLine, prevParseResult, cfg, prelims, readAtmosTable, dataKind, logger);
             // A serial line that closes a table holds the serial number of the next one.
@@ -105,8 +104,8 @@ public class CalibData {
         int numberOfTables = 0;
         
         Preliminaries prelims = new();
-        IAtmosCalTable calibMeasurement = IAtmosTable.CreateAtmosCalTable(cfg.Multi, cfg.Verbosity);
-        AtmosCalData dataTable = new();
+        IAtmosCalTable calibTable = IAtmosTable.CreateAtmosCalTable(cfg.Multi, cfg.Verbosity);
+        AtmosCalData atmosCalData = new();
         ap.StartReadLogFile();
         string line;
         string nextLine;
@@ -120,21 +119,20 @@ public class CalibData {
             totalBytesRead += nextLine.Length;
             line += "\n";
             if (line.Contains("End Data")) break;
-            string date = prelims.Header.Date;
             DataKind dataKind = DataKind.cal;
             try {
-                ParseState parseResult = ProcessLineUsingDataStructures(line, nextLine, prevParseResult, cfg, prelims, calibMeasurement, dataKind, logger);
+                ParseState parseResult = ProcessLineUsingDataStructures(line, nextLine, prevParseResult, cfg, prelims, calibTable, dataKind, logger);
                 string nextSerialNumber = line.Contains("Atmos") ? prelims.SerialNumber : "";
                 line = nextLine;
                 prevParseResult = parseResult;
                 if (parseResult == ParseState.NewMeasurement)
                     newTable = true;
                 if (newTable) {
-                    if (calibMeasurement.Measurements.Count > 0) {
-                        dataTable.Tables.Add(calibMeasurement);
+                    if (calibTable.Measurements.Count > 0) {
+                        atmosCalData.Tables.Add(calibTable);
                         numberOfTables++;
                     }
-                    calibMeasurement = IAtmosTable.CreateAtmosCalTable(cfg.Multi, cfg.Verbosity);
+                    calibTable = IAtmosTable.CreateAtmosCalTable(cfg.Multi, cfg.Verbosity);
                     prelims = new Preliminaries { SerialNumber = nextSerialNumber };
                     newTable = false;
                 }
@@ -152,8 +150,8 @@ public class CalibData {
         // Device memory is cleared only after the whole log has been read and flushed.
         if (cfg.ClearMemory)
             ap.ClearMemory();
-        if (calibMeasurement.Measurements.Count > 0) {
-            dataTable.Tables.Add(calibMeasurement);
+        if (calibTable.Measurements.Count > 0) {
+            atmosCalData.Tables.Add(calibTable);
             numberOfTables++;
         }
         logger?.Invoke("Finished reading data from Atmos device.");
@@ -161,7 +159,7 @@ public class CalibData {
 
         logger?.Invoke($"Total bytes read: {totalBytesRead}");
 
-        return dataTable;
+        return atmosCalData;
     }
     /// <summary>
     /// Writes the calibration results back to the device. It must enter programmer mode first and
@@ -177,7 +175,7 @@ public class CalibData {
         // Voi is expected to hold 8 values, one per channel. The device numbers channels from 1,
         // while the list is indexed from 0.
         if (cfg.Multi) {
-            for (int i = 0; i < 8; i++) {
+            for (int i = 0; i < cfg.NumberOfChannels; i++) {
                 ap.SetVoi(i + 1, atmosCalData.Voi[i]);
             }
         }
@@ -226,17 +224,16 @@ public class CalibData {
                     // match the table type that CreateAtmosCalTable produced for the same
                     // settings.
                     if (!cfg.Multi) {
-                        if (cfg.Verbosity == 0) {
-                            dataSS = (AtmosCalSingleStandard)(object)((AtmosCalTableSS)table.item).Measurements[measurement.index];
+                        if (cfg.Verbosity == DataVerbosity.standard) {
+                            dataSS = (AtmosCalSingleStandard)((AtmosCalTableSS)table.item).Measurements[measurement.index];
                             dataAvgSS.OC += dataSS.OC;
                             dataAvgSS.VCal += dataSS.VCal;
                             dataAvgSS.VRef += dataSS.VRef;
                             dataAvgSS.DV += dataSS.DV;
                             throw new NotImplementedException("Average calculation for SingleStandard not implemented yet.");
                         }
-                        AtmosCalTableSE atmosCalTableSE = (AtmosCalTableSE)(object)table.item;
-                        var se = atmosCalTableSE.Measurements;
-                        dataSE = (AtmosCalSingleExtended)(object)atmosCalTableSE.Measurements[measurement.index];
+                        AtmosCalTableSE atmosCalTableSE = (AtmosCalTableSE)table.item;
+                        dataSE = (AtmosCalSingleExtended)atmosCalTableSE.Measurements[measurement.index];
                         if (dataSE == null) continue;
                         // PipetteID and Pipette are copied rather than summed, so the average
                         // keeps the values of the last record in the table.
@@ -260,9 +257,8 @@ public class CalibData {
                         dataAvgSE.Measurement.dVAir += dataSE.Measurement.dVAir;
                     }
                     else {
-                        if (cfg.Verbosity == 0) {
-                            dataMS = (AtmosCalMultiStandard)(object)((AtmosCalTableMS)table.item).Measurements[measurement.index];
-                            var Pipette = dataMS.PipetteID;
+                        if (cfg.Verbosity == DataVerbosity.standard) {
+                            dataMS = (AtmosCalMultiStandard)((AtmosCalTableMS)table.item).Measurements[measurement.index];
                             dataAvgMS.VCal += dataMS.VCal;
                             dataAvgMS.OC += dataMS.OC;
                             dataAvgMS.VRef += dataMS.VRef;
@@ -278,9 +274,8 @@ public class CalibData {
                             }
                             throw new NotImplementedException("Average calculation for MultiStandard not implemented yet.");
                         }
-                        AtmosCalTableME atmosCalTableME = (AtmosCalTableME)(object)table.item;
-                        var me = atmosCalTableME.Measurements;
-                        dataME = (AtmosCalMultiExtended)(object)atmosCalTableME.Measurements[measurement.index];
+                        AtmosCalTableME atmosCalTableME = (AtmosCalTableME)table.item;
+                        dataME = (AtmosCalMultiExtended)atmosCalTableME.Measurements[measurement.index];
                         dataAvgME.Measurement.PipetteID = dataME.PipetteID;
                         dataAvgME.Measurement.Pipette = dataME.Measurement.Pipette;
                         dataAvgME.Measurement.VCal += dataME.Measurement.VCal;
@@ -435,7 +430,7 @@ public class CalibData {
                 // different configuration is treated as missing.
                 if (atmosCalData.CalibAverage is not AtmosCalSingleExtended measSE) {
                     logger?.Invoke("No calibration average found, using first available table for dV_Avg.");
-                    dV_Avg = ((AtmosCalSingleExtended)((AtmosCalTableSE)(object)atmosCalData.Tables.FirstOrDefault()).Average).Measurement.dV;
+                    dV_Avg = ((AtmosCalSingleExtended)((AtmosCalTableSE)atmosCalData.Tables.FirstOrDefault()).Average).Measurement.dV;
                     atmosCalData.SetRefValue(0);
                     return;
                 }
@@ -483,8 +478,8 @@ public class CalibData {
             case DeviceDataConfig.MultiExtended:
                 // Requires CalculateAverages to have set a MultiExtended calibration average with
                 // at least 5 px pairs.
-                AtmosCalMultiExtended measME = (AtmosCalMultiExtended)(object)atmosCalData.CalibAverage;
-                double V_Cal = measME.Measurement.dVAir;
+                AtmosCalMultiExtended measME = (AtmosCalMultiExtended)atmosCalData.CalibAverage;
+                double dVAir = measME.Measurement.dVAir;
                 double Px5_1_avg = measME.PxValues.pxValueList[4].px1;
                 double Px5_o_avg = measME.PxValues.pxValueList[4].pxo;
                 var pxList = measME.PxValues.pxValueList.Select((item, index) => new { item, index });
@@ -494,7 +489,7 @@ public class CalibData {
                     // Example: dVAir = 100, channel 5 px1 = 2 and pxo = 1, which gives 2. A
                     // channel with px1 = 3 and pxo = 1 gives 1.5. Then v_i = 100 * 0.5 = 50, which
                     // is stored as 500. Channel 5 itself always comes out as 0.
-                    double v_i = V_Cal * (Px5_1_avg / (Px5_1_avg - Px5_o_avg) - px1 / (px1 - pxo));
+                    double v_i = dVAir * (Px5_1_avg / (Px5_1_avg - Px5_o_avg) - px1 / (px1 - pxo));
                     // The cast truncates toward zero, so 12.39 becomes 123 and -12.39 becomes
                     // -123.
                     voi.Add((int)(v_i * 10));
@@ -510,14 +505,13 @@ public class CalibData {
     /// VRef = 1000, dV = 98 gives 1020.41. A zero dV returns 0 instead of dividing.
     /// </summary>
     private static double CalcRefValue(double vRefStart, double vCal, double dV_Avg, Action<string>? logger) {
-        double vRefTemp = vRefStart;
         if (dV_Avg == 0.0) {
             logger?.Invoke("dV_Avg is 0.0, cannot calculate RefValue, returning 0.0");
             return 0.0;
         }
         // Calculate the new reference value
-        double newRefValue = (vCal * vRefTemp) / dV_Avg;
-        logger?.Invoke($"Calculated RefValue: VCal={vCal} * VRef={vRefTemp} / dV_Avg={dV_Avg}, RefValue={newRefValue}");
+        double newRefValue = (vCal * vRefStart) / dV_Avg;
+        logger?.Invoke($"Calculated RefValue: VCal={vCal} * VRef={vRefStart} / dV_Avg={dV_Avg}, RefValue={newRefValue}");
         return newRefValue;
     }
     /// <summary>

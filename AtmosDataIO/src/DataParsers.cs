@@ -84,16 +84,16 @@ public static class DataParsers
         {
             serial = unknownPipetteID;
         }
-        // TryParse leaves the channel at 0 when the column is not numeric, so this column never
+        // TryParse leaves the pipette at 0 when the column is not numeric, so this column never
         // fails the line.
-        double.TryParse(values[1], CultureInfo.InvariantCulture, out var channel);
+        double.TryParse(values[1], CultureInfo.InvariantCulture, out var pipette);
         var vCal = double.Parse(values[2], CultureInfo.InvariantCulture);
         var temp = double.Parse(values[3], CultureInfo.InvariantCulture);
-        var pipSize = double.Parse(values[4], CultureInfo.InvariantCulture);
+        var vRef = double.Parse(values[4], CultureInfo.InvariantCulture);
         // The result is in column 15, or in 16 for an 18-column line, whose extra column moves it.
         var dv = double.Parse(values[values.Length == 18 ? 16 : 15], CultureInfo.InvariantCulture);
 
-        var data = new AtmosCalSingleStandard(serial, vCal, temp, pipSize, dv);
+        var data = new AtmosCalSingleStandard(serial, vCal, temp, vRef, dv);
      
         return data;
     }
@@ -131,37 +131,35 @@ public static class DataParsers
         {
             serial = unknownPipetteID;
         }
-        double.TryParse(values[1], CultureInfo.InvariantCulture, out var doubleChannel);
+        double.TryParse(values[1], CultureInfo.InvariantCulture, out var doublePipette);
         // Rounds to the nearest integer, with midpoints to even, so 2.5 becomes 2.
-        var channel = (int)Math.Round(doubleChannel);
+        var pipette = (int)Math.Round(doublePipette);
         var vCal = double.Parse(values[2], CultureInfo.InvariantCulture);
         var temp = double.Parse(values[3], CultureInfo.InvariantCulture);
-        var pipSize = double.Parse(values[4], CultureInfo.InvariantCulture);
-        var pO = double.Parse(values[5], CultureInfo.InvariantCulture);
-        var p1 = double.Parse(values[6], CultureInfo.InvariantCulture);
-        double? p0 = null;
+        var vRef = double.Parse(values[4], CultureInfo.InvariantCulture);
+        var vo = double.Parse(values[5], CultureInfo.InvariantCulture);
+        var vint = double.Parse(values[6], CultureInfo.InvariantCulture);
+        // The optional Poo column at index 7 stays null when the line has no such column.
+        double? poo = null;
         var nextValue = 7;
         if (values.Length == 18 || values.Length == 44)
         {
-            p0 = double.Parse(values[nextValue], CultureInfo.InvariantCulture);
+            poo = double.Parse(values[nextValue], CultureInfo.InvariantCulture);
             nextValue++;
 
         }
-        var p2 = double.Parse(values[nextValue + 0], CultureInfo.InvariantCulture);
-        var pRef = double.Parse(values[nextValue + 1], CultureInfo.InvariantCulture);
-        var vRef = double.Parse(values[nextValue + 2], CultureInfo.InvariantCulture);
-        var p2c = double.Parse(values[nextValue + 3], CultureInfo.InvariantCulture);
-        var vint = double.Parse(values[nextValue + 4], CultureInfo.InvariantCulture);
-        var dvAir = double.Parse(values[nextValue + 5], CultureInfo.InvariantCulture);
-        var vo = double.Parse(values[nextValue + 6], CultureInfo.InvariantCulture);
-        var prefC = double.Parse(values[nextValue + 7], CultureInfo.InvariantCulture);
-        var oPip = double.Parse(values[nextValue + 8], CultureInfo.InvariantCulture);
-        var dVPip = double.Parse(values[nextValue + 9], CultureInfo.InvariantCulture);
-        // The optional column at index 7 is passed on as twMatTemp, and it stays null when the
-        // line has no such column.
-        var twMatTemp = p0;
+        var po = double.Parse(values[nextValue + 0], CultureInfo.InvariantCulture);
+        var prefO = double.Parse(values[nextValue + 1], CultureInfo.InvariantCulture);
+        var prefC = double.Parse(values[nextValue + 2], CultureInfo.InvariantCulture);
+        var p1 = double.Parse(values[nextValue + 3], CultureInfo.InvariantCulture);
+        var p11 = double.Parse(values[nextValue + 4], CultureInfo.InvariantCulture);
+        var p2 = double.Parse(values[nextValue + 5], CultureInfo.InvariantCulture);
+        var p22 = double.Parse(values[nextValue + 6], CultureInfo.InvariantCulture);
+        var p4 = double.Parse(values[nextValue + 7], CultureInfo.InvariantCulture);
+        var dV = double.Parse(values[nextValue + 8], CultureInfo.InvariantCulture);
+        var dVAir = double.Parse(values[nextValue + 9], CultureInfo.InvariantCulture);
 
-        var measurement = new Measurement(serial, channel, vCal, temp, pipSize, pO, p1, p2, pRef, vRef, p2c, vint, dvAir, vo, prefC, oPip, dVPip, twMatTemp);
+        var measurement = new Measurement(serial, pipette, vCal, temp, vRef, vo, vint, po, prefO, prefC, p1, p11, p2, p22, p4, dV, dVAir, poo);
         return measurement;
     }
 
@@ -179,19 +177,19 @@ public static class DataParsers
         {
             serial = unknownPipetteID;
         }
-        double.TryParse(values[1], CultureInfo.InvariantCulture, out var channel);
+        double.TryParse(values[1], CultureInfo.InvariantCulture, out var pipette);
         var vCal = double.Parse(values[2], CultureInfo.InvariantCulture);
         var temp = double.Parse(values[3], CultureInfo.InvariantCulture);
-        var pipSize = double.Parse(values[4], CultureInfo.InvariantCulture);
+        var vRef = double.Parse(values[4], CultureInfo.InvariantCulture);
         // Per-channel values start at column 18, or at 19 for the 18 and 44 column lengths.
         int nextValue = 18;
         if (values.Length == 18 || values.Length == 44)
         {
             nextValue++;
         }
-        Parsedxdp(nextValue, cfg.NumberOfChannels, values, out var dVxValues, out var _);
+        ParseDVxAndPx(nextValue, cfg.NumberOfChannels, values, out var dVxValues, out var _);
 
-        var data = new AtmosCalMultiStandard(serial, (int)channel, vCal, temp, pipSize, dVxValues);
+        var data = new AtmosCalMultiStandard(serial, (int)pipette, vCal, temp, vRef, dVxValues);
 
         return data;
     }
@@ -201,7 +199,7 @@ public static class DataParsers
     /// then reads the remaining columns as pairs. For example, with start 18 and 8 channels,
     /// columns 18 to 25 are dV, 26 is skipped, and pairs start at 27.
     /// </summary>
-    static void Parsedxdp(int startIndex, int numChannels, string[] values, out Standard_dV dVxValues, out Extended_Px pxValues)
+    static void ParseDVxAndPx(int startIndex, int numChannels, string[] values, out Standard_dV dVxValues, out Extended_Px pxValues)
     {
         dVxValues = new Standard_dV([]);
         pxValues = new Extended_Px([]);
@@ -252,7 +250,7 @@ public static class DataParsers
         {
             nextValue++;
         }
-        Parsedxdp(nextValue, cfg.NumberOfChannels, values, out var dVxValues, out var pxValues);
+        ParseDVxAndPx(nextValue, cfg.NumberOfChannels, values, out var dVxValues, out var pxValues);
 
         var data = new AtmosCalMultiExtended(measurement, dVxValues, pxValues);
 
@@ -274,31 +272,31 @@ public static class DataParsers
         {
             serial = unknownPipetteID;
         }
-        double.TryParse(values[1], CultureInfo.InvariantCulture, out var channel);
+        double.TryParse(values[1], CultureInfo.InvariantCulture, out var pipette);
         var vCal = double.Parse(values[2], CultureInfo.InvariantCulture);
         var temp = double.Parse(values[3], CultureInfo.InvariantCulture);
-        var pipSize = double.Parse(values[4], CultureInfo.InvariantCulture);
+        var vRef = double.Parse(values[4], CultureInfo.InvariantCulture);
         // Default indexes are for the shorter layout; an 18-column line moves each one right by
         // one.
-        int leakPercentindex = 15;
-        int pvIndex = 7;
-        int poIndex = 10;
-        int dVindex = 11;
+        int dVIndex = 15;
+        int poIndex = 7;
+        int p1Index = 10;
+        int p11Index = 11;
         if (values.Length == 18)
         {
-            leakPercentindex = 16;
-            pvIndex = 8;
-            poIndex = 11;
-            dVindex = 12;
+            dVIndex = 16;
+            poIndex = 8;
+            p1Index = 11;
+            p11Index = 12;
         }
-        var dV = double.Parse(values[leakPercentindex], CultureInfo.InvariantCulture);
-        // leakPercent is column 5 times (po minus dV) divided by pv. For example, 2 * (10 - 4) / 3
-        // gives 4. A zero pv yields Infinity or NaN rather than an exception.
+        var dV = double.Parse(values[dVIndex], CultureInfo.InvariantCulture);
+        // leakPercent is Vo (column 5) times (P1 minus P11) divided by Po. For example,
+        // 2 * (10 - 4) / 3 gives 4. A zero Po yields Infinity or NaN rather than an exception.
         var leakPercent = double.Parse(values[5], CultureInfo.InvariantCulture) *
-        (double.Parse(values[poIndex], CultureInfo.InvariantCulture) - double.Parse(values[dVindex], CultureInfo.InvariantCulture))/
-        double.Parse(values[pvIndex], CultureInfo.InvariantCulture);
+        (double.Parse(values[p1Index], CultureInfo.InvariantCulture) - double.Parse(values[p11Index], CultureInfo.InvariantCulture))/
+        double.Parse(values[poIndex], CultureInfo.InvariantCulture);
 
-        var data = new ReadAtmosSingleStandard(serial, vCal, temp, dV, pipSize, leakPercent);
+        var data = new ReadAtmosSingleStandard(serial, vCal, temp, dV, vRef, leakPercent);
         return data;
     }
     internal static ReadAtmosSingleExtended ParseReadAtmosSingleExtended(string dataLine, UserConfig cfg)
@@ -357,7 +355,7 @@ public static class DataParsers
                 nextValue = 19;
         }
 
-        Parsedxdp(nextValue, cfg.NumberOfChannels, values, out var dVxValues, out var pxValues);
+        ParseDVxAndPx(nextValue, cfg.NumberOfChannels, values, out var dVxValues, out var pxValues);
 
         var data = new ReadAtmosMultiStandard(measurement.PipetteID, measurement.Pipette, measurement.VCal, measurement.oC, dVxValues);
         data.VRef = measurement.VRef;
@@ -383,7 +381,7 @@ public static class DataParsers
             nextValue = 19;
         }
 
-        Parsedxdp(nextValue, cfg.NumberOfChannels, values, out var dVxValues, out var pxValues);
+        ParseDVxAndPx(nextValue, cfg.NumberOfChannels, values, out var dVxValues, out var pxValues);
 
         CalculateAdditionalValues(measurement, out var Vo, out var dVair, out var LH, out var dVStar);
         var additions = new ReadAtmosCalculated(Vo, dVair, LH, dVStar);

@@ -10,7 +10,7 @@ public class UserConfig
 {
     /// <summary>
     /// Multi mode always reports this fixed channel count, and it sets how many dV columns
-    /// Parsedxdp reads.
+    /// ParseDVxAndPx reads.
     /// </summary>
     private const int NUM_CHANNELS_MULTI = 8;
 

@@ -89,7 +89,7 @@ public sealed class ExcelWorksheet(Epp.ExcelWorksheet worksheet)
     /// The used range, or null while the sheet is empty.
     /// </summary>
     public ExcelAddressBase? Dimension =>
-        worksheet.Dimension is { } used ? new ExcelAddressBase(used.Rows, used.Columns, new ExcelCellAddress(used.End.Row)) : null;
+        worksheet.Dimension is { } used ? new ExcelAddressBase(used.Rows, new ExcelCellAddress(used.End.Row)) : null;
 
     /// <summary>
     /// The numbers of the sheet's rows, from 1 to the last used row.
@@ -97,11 +97,9 @@ public sealed class ExcelWorksheet(Epp.ExcelWorksheet worksheet)
     public IEnumerable<int> Rows => Enumerable.Range(1, Dimension?.End.Row ?? 0);
 }
 
-public sealed class ExcelAddressBase(int rows, int columns, ExcelCellAddress end)
+public sealed class ExcelAddressBase(int rows, ExcelCellAddress end)
 {
     public int Rows { get; } = rows;
-
-    public int Columns { get; } = columns;
 
     public ExcelCellAddress End { get; } = end;
 }
