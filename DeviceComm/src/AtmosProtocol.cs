@@ -321,7 +321,7 @@ public class AtmosProtocol(ConnectionPort port)
 
         try
         {
-            var readInfoResult = readInfo2();
+            var readInfoResult = RequestInfo();
 
             // After a successful read, trailing output from the info dump is drained so it does
             // not reach the next command.
@@ -542,7 +542,7 @@ public class AtmosProtocol(ConnectionPort port)
         return new PressureReadout(currentPressure, pressureReference, currentTemperature, pList);
     }
 
-    Fin<AtmosInfo> readInfo2()
+    Fin<AtmosInfo> RequestInfo()
     {
         bool isMulti = false;
         string version = string.Empty;
@@ -754,9 +754,9 @@ public class AtmosProtocol(ConnectionPort port)
                 // positions follow the channel columns.
                 foreach (string s in parts.Skip(1))
                 {
-                    if (float.TryParse(s.Trim(), CultureInfo.InvariantCulture, out float index1))
+                    if (float.TryParse(s.Trim(), CultureInfo.InvariantCulture, out float pressure))
                     {
-                        pList.Add(index1);
+                        pList.Add(pressure);
                     }
                     else
                     {

@@ -124,13 +124,13 @@ public class ConnectionPort(string portName) : IDisposable
                 string[] lines = sb.ToString().Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
                 foreach (string line in lines)
                 {
-                    if (line.ToString().Contains(s))
+                    if (line.Contains(s))
                     {
                         if (res != string.Empty)
                         {
                             res += "\r\n";
                         }
-                        res += line.ToString();
+                        res += line;
                         break;
                     }
                 }

@@ -133,16 +133,16 @@ namespace DeviceComm
         /// <summary>
         /// Generates a command to dispense the specified volume.
         /// </summary>
-        /// <param name="volume">The volume to dispense.</param>
-        /// <param name="calibVolume">The calibration volume for dispensing.</param>
+        /// <param name="volume">The calibration volume for dispensing.</param>
+        /// <param name="dispenseVolume">The volume to dispense.</param>
         /// <returns>A string representing the JSON-formatted dispense command.</returns>
 
-        public static string GetDispenseCommand(int volume, int calibVolume)
+        public static string GetDispenseCommand(int volume, int dispenseVolume)
         {
             // The lookup uses the first argument, so it must be one of the table's keys; the
             // second argument is sent unchanged as the dispense amount.
             var p = AspirateDispenseParams[volume];
-            return $"{{\"no\":0,\"data\":\"RUN_DISPENSE {calibVolume} {p}\",\"gui_pre\":\"RUN_DISPENSE\",\"position\":{{\"title\":\"Count\",\"value\":\"1\"}}}}";
+            return $"{{\"no\":0,\"data\":\"RUN_DISPENSE {dispenseVolume} {p}\",\"gui_pre\":\"RUN_DISPENSE\",\"position\":{{\"title\":\"Count\",\"value\":\"1\"}}}}";
         }
     }
 

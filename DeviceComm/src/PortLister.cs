@@ -86,13 +86,13 @@ namespace DeviceComm
                 var pnpDeviceId = queryObj.GetPropertyValue("PNPDeviceID")?.ToString() ?? string.Empty;
                 var desc = queryObj.GetPropertyValue("Description")?.ToString() ?? string.Empty;
                 queryObj.Dispose();
-                var portId = new PortInfo(pnpDeviceId, caption, deviceId, desc);
+                var portInfo = new PortInfo(pnpDeviceId, caption, deviceId, desc);
 
                 // This comparison relies on PortIdentifier comparing by value; the first matching
                 // port wins if several devices share the IDs.
-                if (portId.ID == portID)
+                if (portInfo.ID == portID)
                 {
-                    return portId.PortName;
+                    return portInfo.PortName;
                 }
             }
             // Callers treat the empty string as "not found".
@@ -102,18 +102,18 @@ namespace DeviceComm
         [SupportedOSPlatform("windows")]
         static public List<PortInfo> GetAllPorts()
         {
-            using var q = new ManagementObjectSearcher(new SelectQuery("Win32_SerialPort"));
-            using var portIDs = q.Get();
+            using var searcher = new ManagementObjectSearcher(new SelectQuery("Win32_SerialPort"));
+            using var results = searcher.Get();
             var list    = new List<PortInfo>();
-            foreach (ManagementObject portID in portIDs)
+            foreach (ManagementObject queryObj in results)
             {
-                var pnpDeviceId = portID.GetPropertyValue("PNPDeviceID")?.ToString() ?? string.Empty;
-                var caption     = portID.GetPropertyValue("Caption")?.ToString() ?? string.Empty;
-                var deviceId    = portID.GetPropertyValue("DeviceID")?.ToString() ?? string.Empty;
-                var desc        = portID.GetPropertyValue("Description")?.ToString() ?? string.Empty;
-                portID.Dispose();
-                var p           = new PortInfo(pnpDeviceId, caption, deviceId, desc);
-                list.Add(p);
+                var pnpDeviceId = queryObj.GetPropertyValue("PNPDeviceID")?.ToString() ?? string.Empty;
+                var caption     = queryObj.GetPropertyValue("Caption")?.ToString() ?? string.Empty;
+                var deviceId    = queryObj.GetPropertyValue("DeviceID")?.ToString() ?? string.Empty;
+                var desc        = queryObj.GetPropertyValue("Description")?.ToString() ?? string.Empty;
+                queryObj.Dispose();
+                var portInfo    = new PortInfo(pnpDeviceId, caption, deviceId, desc);
+                list.Add(portInfo);
             }
             return list;
         }
