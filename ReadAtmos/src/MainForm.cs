@@ -15,7 +15,7 @@ namespace Read_Atmos {
         /// </summary>
         bool isAtmosConnected;
 
-        ToolStripItem errorItem;
+        ToolStripItem statusItem;
         ConnectionPort? connectionPort;
         AtmosProtocol? atmosProtocol;
         AtmosProtocol.AtmosInfo info;
@@ -31,9 +31,9 @@ namespace Read_Atmos {
             this.Text = $"Read Atmos V{version?.Major}.{version?.Minor}.{version?.Build}";
             rbExportStandard.Checked = true;
             // Every Display* method writes to this first status strip item.
-            errorItem = statusStrip.Items[0];
-            errorItem.ForeColor = Color.Red;
-            errorItem.Text = "not connected";
+            statusItem = statusStrip.Items[0];
+            statusItem.ForeColor = Color.Red;
+            statusItem.Text = "not connected";
             connectionPort = null;
             atmosProtocol = null;
             // Red marks the disconnected state; AfterConnect swaps it for green.
@@ -100,7 +100,7 @@ namespace Read_Atmos {
         void AfterConnect() {
             isAtmosConnected = true;
             // Subscribed once, since AfterConnect cannot run a second time.
-            atmosProtocol!.evtWaiting += ConnectionPort_evtWaiting;
+            atmosProtocol!.evtWaiting += atmosProtocol_evtWaiting;
             btnConnect.Image = ByteArrayToImage(Resources.green_circle_16x16);
             DisplayAtmosInfo(atmosProtocol);
             UpdateClock();
@@ -113,7 +113,7 @@ namespace Read_Atmos {
             panelDownload.Enabled = true;
             btnExport.Focus();
         }
-        private void ConnectionPort_evtWaiting(object sender, EventArgs e) {
+        private void atmosProtocol_evtWaiting(object sender, EventArgs e) {
             DisplayInfo("waiting for Atmos data...");
         }
         /// <summary>
@@ -132,21 +132,19 @@ namespace Read_Atmos {
             }
         }
 
-        void DisplayAtmosInfo(AtmosProtocol port) {
-            var infoResult = atmosProtocol!.ReadInfo().Match<bool>(
-                infoResult => {
-                    // The field keeps the info; the local "info" below shadows it and holds only
-                    // the display text.
-                    info = infoResult; // Store the info in the instance variable
+        void DisplayAtmosInfo(AtmosProtocol protocol) {
+            var infoRead = atmosProtocol!.ReadInfo().Match<bool>(
+                atmosInfo => {
+                    info = atmosInfo; // Store the info in the instance variable
                     return true;
                 }, 
             (Error ex) => {
                 DisplayError($"Failed to read Atmos info: {ex.Message}");
                 return false;
             });
-            if (infoResult) {
-                var info = AtmosProtocol.MakeInfoString(this.info); // Create a formatted string for display
-                tbAtmosInfo.Text = info; // Display the formatted info in the TextBox
+            if (infoRead) {
+                var infoText = AtmosProtocol.MakeInfoString(this.info); // Create a formatted string for display
+                tbAtmosInfo.Text = infoText; // Display the formatted info in the TextBox
                 // The export config takes the channel mode from the device, so info must be read
                 // before any export.
                 exportConfig.Multi = this.info.MultiChannel;
@@ -158,18 +156,18 @@ namespace Read_Atmos {
         }
         void DisplayError(string msg) {
             statusStrip.ForeColor = Color.Red;
-            errorItem.ForeColor = Color.Red;
-            errorItem.Text = msg;
+            statusItem.ForeColor = Color.Red;
+            statusItem.Text = msg;
         }
         void DisplayInfo(string msg) {
             statusStrip.ForeColor = Color.Blue;
-            errorItem.ForeColor = Color.Blue;
-            errorItem.Text = msg;
+            statusItem.ForeColor = Color.Blue;
+            statusItem.Text = msg;
         }
         void DisplaySuccess(string msg) {
             statusStrip.ForeColor = Color.Green;
-            errorItem.ForeColor = Color.Green;
-            errorItem.Text = msg;
+            statusItem.ForeColor = Color.Green;
+            statusItem.Text = msg;
         }
 
         Option<string> GetExecelFileName() {
