@@ -519,7 +519,7 @@ public class CalibData {
     /// reads exactly "Skip". The current header, column header and version are attached to the
     /// table each time a record is stored.
     /// </summary>
-    private static ParseState ProcessLineUsingDataStructures(string line, string nextLine, ParseState prevState, UserConfig cfg, Preliminaries prelims, IAtmosTable act, DataKind dk, Action<string>? logger) {
+    private static ParseState ProcessLineUsingDataStructures(string line, string nextLine, ParseState prevState, UserConfig cfg, Preliminaries prelims, IAtmosTable table, DataKind dk, Action<string>? logger) {
         line = line.Replace("\n", "");
         line = line.Replace("\r", "");
         var fields = line.Split('\t');
@@ -531,10 +531,10 @@ public class CalibData {
         if ((parseResult == ParseState.FirstDataLine || parseResult == ParseState.DataLine) && !isSkipLine) {
             var record = parseLambda(line, cfg);
             record.AdditionalData = new AdditionalData(prelims.FileSize, prelims.SerialNumber);
-            act.Header = prelims.Header;
-            act.DataHeader.ColumnHeader = prelims.DataHeader.ColumnHeader;
-            act.DataHeader.Version = prelims.DataHeader.Version;
-            act.Measurements.Add(record);
+            table.Header = prelims.Header;
+            table.DataHeader.ColumnHeader = prelims.DataHeader.ColumnHeader;
+            table.DataHeader.Version = prelims.DataHeader.Version;
+            table.Measurements.Add(record);
             logger?.Invoke($"Added measurement: PipetteID={record.PipetteID}, VCal={record.VCal}, VRef={record.VRef}");
         }
         else if (prelims.PipetteIDLine == null) {

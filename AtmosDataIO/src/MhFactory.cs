@@ -12,21 +12,21 @@ static class MhFactory
     /// Create a data reader function for a specific type of file.
     /// </summary>
     /// <param name="multi">Single or multi channel mode</param>
-    /// <param name="v">Standard or extended data values</param>
-    /// <param name="d">Reading or calibration data</param>
+    /// <param name="verbosity">Standard or extended data values</param>
+    /// <param name="dataKind">Reading or calibration data</param>
     /// <returns>Data reader as a Func</returns>
-    public static Func<string, UserConfig, IAtmosMeasurementRecord> Create(bool multi, DataVerbosity v, DataKind d)
+    public static Func<string, UserConfig, IAtmosMeasurementRecord> Create(bool multi, DataVerbosity verbosity, DataKind dataKind)
     {
         // Only the cal and readAtmos kinds get a reader; any other DataKind value, including an
         // undefined cast, throws NotImplementedException.
-        if (d == DataKind.cal)
+        if (dataKind == DataKind.cal)
         {
             // The single or multi choice decides which column layout the returned parser expects.
             if (multi == false)
             {
                 // Any verbosity other than standard, including an undefined enum value, falls
                 // through to the extended parser.
-                if (v == DataVerbosity.standard)
+                if (verbosity == DataVerbosity.standard)
                 {
                     return DataParsers.ParseAtmosCalSingleStandard;
                 }
@@ -37,7 +37,7 @@ static class MhFactory
             }
             else
             {
-                if (v == DataVerbosity.standard)
+                if (verbosity == DataVerbosity.standard)
                 {
                     return DataParsers.ParseAtmosCalMultiStandard;
                 }
@@ -47,11 +47,11 @@ static class MhFactory
                 }
             }
         }
-        else if (d == DataKind.readAtmos)
+        else if (dataKind == DataKind.readAtmos)
         {
             if (multi == false)
             {
-                if (v == DataVerbosity.standard)
+                if (verbosity == DataVerbosity.standard)
                 {
                     return DataParsers.ParseReadAtmosSingleStandard;
                 }
@@ -62,7 +62,7 @@ static class MhFactory
             }
             else
             {
-                if (v == DataVerbosity.standard)
+                if (verbosity == DataVerbosity.standard)
                 {
                     return DataParsers.ParseReadAtmosMultiStandard;
                 }
